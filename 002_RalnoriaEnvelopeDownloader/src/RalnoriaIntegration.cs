@@ -52,7 +52,7 @@ namespace Ralnoria.EnvelopeDownloader
         RalnoriaApiClient GetApiInstance()
         {
            
-             return new RalnoriaApiClient(360000);
+             return new RalnoriaApiClient(360000, ApplicationContext.ApiRootUrl);
          
         }
     }

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Ralnoria.Api
+{
+	[DataContract]
+	public enum EnvelopeStatusTypeApi
+	{
+		[EnumMember]
+		Completed
+	}
+}

@@ -32,6 +32,7 @@ namespace Ralnoria.EnvelopeDownloader.Tests
         {
             // The headless session sets the App up without a lifetime, and none can be given after;
             // the program's own start gives it a desktop lifetime, so the test hands one in too.
+            // Managed dialogs: Avalonia's own folder chooser, the one "..." opens under X11.
             return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseManagedSystemDialogs()
                 .AfterPlatformServicesSetup(builder => typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)
                     .SetValue(builder, new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown }));

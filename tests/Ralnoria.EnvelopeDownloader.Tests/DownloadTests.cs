@@ -59,6 +59,16 @@ namespace Ralnoria.EnvelopeDownloader.Tests
             }
         }
 
+        private void StartOrganizationDownload(string organizationKey)
+        {
+            Open();
+            Find<RadioButton>("radioButtonOrganization").IsChecked = true;
+            Find<TextBox>("textBoxEmail").Text = "anna@example.com";
+            Find<TextBox>("textBoxOrganizationKey").Text = organizationKey;
+            Find<TextBox>("labelPath").Text = output;
+            Click("buttonDownload");
+        }
+
         [AvaloniaFact]
         public void DownloadsMyNewCompletedEnvelopes()
         {
@@ -86,13 +96,7 @@ namespace Ralnoria.EnvelopeDownloader.Tests
             server.MarkPaid("anna@example.com");
             server.MarkPaid("ben@example.com");
             AlreadyDownloaded(Lease);
-            Open();
-            Find<RadioButton>("radioButtonOrganization").IsChecked = true;
-            Find<TextBox>("textBoxEmail").Text = "anna@example.com";
-            Find<TextBox>("textBoxOrganizationKey").Text = "example-organization-key";
-            Find<TextBox>("labelPath").Text = output;
-
-            Click("buttonDownload");
+            StartOrganizationDownload("example-organization-key");
 
             Assert.Equal("Download done, 2 new envelopes were downloaded", WaitForMessage(2 * DownloadSeconds));
             Assert.Equal(new[] { ServiceContract + ".zip", EmploymentContract + ".zip" }, Downloaded());
@@ -104,13 +108,7 @@ namespace Ralnoria.EnvelopeDownloader.Tests
         public void RefusedOrganizationUsersAreReported()
         {
             server.MarkPaid("anna@example.com");
-            Open();
-            Find<RadioButton>("radioButtonOrganization").IsChecked = true;
-            Find<TextBox>("textBoxEmail").Text = "anna@example.com";
-            Find<TextBox>("textBoxOrganizationKey").Text = "anna-api-key";
-            Find<TextBox>("labelPath").Text = output;
-
-            Click("buttonDownload");
+            StartOrganizationDownload("anna-api-key");
 
             Assert.Equal("Please make sure the entered email address and organization key values are correct", WaitForMessage());
             Assert.Empty(Downloaded());

@@ -188,8 +188,7 @@ namespace Ralnoria.EnvelopeDownloader
                 if (savedSettingsFile != null)
                 {
                     ApplicationContext.UserKey = savedSettingsFile;
-                    // This flag makes StartDownload keep these loaded settings instead of building
-                    // and saving new ones from the text boxes.
+                    // This flag makes EnvelopeDownloader check the user's details before downloading.
                     ApplicationContext.IsUserKeyLoadedFromDisk = true;
                 }
 
@@ -241,32 +240,28 @@ namespace Ralnoria.EnvelopeDownloader
                 return;
             }
 
-            // When settings came from disk, UserKey keeps the loaded values and nothing is saved
-            // here.
-            if(!ApplicationContext.IsUserKeyLoadedFromDisk)
+            // UserKey is built from the form and saved each time, also when settings came from disk.
+            if (isOrganizationMode)
             {
-                if (isOrganizationMode)
+                ApplicationContext.UserKey = new PersistedSettings()
                 {
-                    ApplicationContext.UserKey = new PersistedSettings()
-                    {
-                        Key= textBoxOrganizationKey.Text,
-                        Email= textBoxEmail.Text,
-                        Path=labelPath.Text,
-                    };
-                }
-                else
-                {
-                    ApplicationContext.UserKey = new PersistedSettings()
-                    {
-                        Key = textBoxMyKey.Text,
-                        Email =  string.Empty,
-                        Path = labelPath.Text,
-                    };
-
-                }
-
-                SettingsManager.SaveSettings(ApplicationContext.UserKey);
+                    Key= textBoxOrganizationKey.Text,
+                    Email= textBoxEmail.Text,
+                    Path=labelPath.Text,
+                };
             }
+            else
+            {
+                ApplicationContext.UserKey = new PersistedSettings()
+                {
+                    Key = textBoxMyKey.Text,
+                    Email =  string.Empty,
+                    Path = labelPath.Text,
+                };
+
+            }
+
+            SettingsManager.SaveSettings(ApplicationContext.UserKey);
 
 
             // Controls are disabled before the download starts; UnblockUIElements is public to

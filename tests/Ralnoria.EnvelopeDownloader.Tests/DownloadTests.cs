@@ -139,5 +139,23 @@ namespace Ralnoria.EnvelopeDownloader.Tests
             Assert.Equal(message, WaitForMessage());
             Assert.Empty(Downloaded());
         }
+
+        // Settings loaded from disk, then the key and the output path are changed in the form.
+        [AvaloniaFact]
+        public void EditedSettingsReplaceTheSavedOnes()
+        {
+            server.MarkPaid("anna@example.com");
+            SettingsManager.SaveSettings(new PersistedSettings { Email = string.Empty, Key = "wrong-key", Path = folder });
+            AlreadyDownloaded(Lease, ServiceContract);
+            Open();
+            Find<TextBox>("textBoxMyKey").Text = "anna-api-key";
+            Find<TextBox>("labelPath").Text = output;
+
+            Click("buttonDownload");
+
+            Assert.Equal("Download done, no new completed envelopes were downloaded", WaitForMessage());
+            Assert.Equal("anna-api-key", SettingsManager.LoadSettings().Key);
+            Assert.Equal(output, SettingsManager.LoadSettings().Path);
+        }
     }
 }

@@ -154,8 +154,9 @@ namespace Ralnoria.EnvelopeDownloader.Tests
             Click("buttonDownload");
 
             Assert.Equal("Download done, no new completed envelopes were downloaded", WaitForMessage());
-            Assert.Equal("anna-api-key", SettingsManager.LoadSettings().Key);
-            Assert.Equal(output, SettingsManager.LoadSettings().Path);
+            PersistedSettings saved = SettingsManager.LoadSettings();
+            Assert.Equal("anna-api-key", saved.Key);
+            Assert.Equal(output, saved.Path);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Ralnoria.EnvelopeDownloader.Tests
 
         protected void Open()
         {
-            window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime).MainWindow;
+            window = ApplicationUtilities.GetMainWindow();
             window.Show();
             Dispatcher.UIThread.RunJobs();
         }

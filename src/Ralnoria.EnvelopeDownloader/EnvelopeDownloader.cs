@@ -15,7 +15,7 @@ namespace Ralnoria.EnvelopeDownloader
         public const int API_ERROR_CODE_INVALID_AUTHENTICATION = 3;
         public const string  API_MESSAGE_INVALID_AUTHENTICATION = "Invalid authentication details provided. If credentials are correct, please make sure the email address is validated";  
         private static int counter = 0;
-        private static RalnoriaIntegration bi=new RalnoriaIntegration();
+        private static RalnoriaIntegration integration=new RalnoriaIntegration();
         private const int TIMEOUT_BETWEEN_DOWNLOADS = 30 * 1000;
 
         public static void Start(bool isOrganization)
@@ -39,16 +39,16 @@ namespace Ralnoria.EnvelopeDownloader
                     
                     if (isOrganization)
                     {
-                        RalnoriaResult<OrganizationUserApiModel[]> usersGet =
-                            bi.GetAllOrganizationUsers(ApplicationContext.UserKey.Email, ApplicationContext.UserKey.Key);
+                        RalnoriaResult<OrganizationUserApiModel[]> organizationUsers =
+                            integration.GetAllOrganizationUsers(ApplicationContext.UserKey.Email, ApplicationContext.UserKey.Key);
 
-                        if (!usersGet.IsSuccessful)
+                        if (!organizationUsers.IsSuccessful)
                         {
-                            ApplicationContext.Log.Error( $"GetOrganizationUsers failed,  code : {usersGet.ErrorCode}, message : '{usersGet.ErrorMessage}' ");
+                            ApplicationContext.Log.Error( $"GetOrganizationUsers failed,  code : {organizationUsers.ErrorCode}, message : '{organizationUsers.ErrorMessage}' ");
                             Dispatcher.UIThread.Post(() => { ApplicationUtilities.ShowInformationMessage("Please make sure the entered email address and organization key values are correct"); });
                             return;
                         }
-                        users.AddRange(usersGet.Result.Select(s => s.Email));
+                        users.AddRange(organizationUsers.Result.Select(s => s.Email));
                         isForAllEnvelopeUsers = true;
 
                     }
@@ -78,7 +78,7 @@ namespace Ralnoria.EnvelopeDownloader
         {
             try
             {
-                RalnoriaResult<UserDetailsApiModel> details = bi.GetUserDetails(ApplicationContext.UserKey.Email, ApplicationContext.UserKey.Key);
+                RalnoriaResult<UserDetailsApiModel> details = integration.GetUserDetails(ApplicationContext.UserKey.Email, ApplicationContext.UserKey.Key);
 
                 if (details.IsSuccessful)
                 {
@@ -132,7 +132,7 @@ namespace Ralnoria.EnvelopeDownloader
                         ApplicationUtilities.GetMainWindow().labelCurrentEnvelope.Content = "Obtaining completed envelopes";
                     });
 
-                RalnoriaResult<ItemResultApiModel[]> envelopes = bi.GetListOfCompletedEnvelopesPerUser(email, ApplicationContext.UserKey.Key);
+                RalnoriaResult<ItemResultApiModel[]> envelopes = integration.GetListOfCompletedEnvelopesPerUser(email, ApplicationContext.UserKey.Key);
 
                 if (!envelopes.IsSuccessful)
                 {
@@ -155,7 +155,7 @@ namespace Ralnoria.EnvelopeDownloader
 
                     try
                     {
-                        RalnoriaResult<byte[]> result = bi.DownloadEnvelope(email, ApplicationContext.UserKey.Key, envelope.Id.ToString());
+                        RalnoriaResult<byte[]> result = integration.DownloadEnvelope(email, ApplicationContext.UserKey.Key, envelope.Id.ToString());
                         if (result.IsSuccessful)
                         {
                             File.WriteAllBytes( $"{ApplicationContext.UserKey.Path}{Path.DirectorySeparatorChar}{envelope.Id.ToString()}.zip", result.Result);

@@ -129,9 +129,9 @@ namespace Ralnoria.EnvelopeDownloader
 
         private async void ChooseFolder()
         {
-            OpenFolderDialog fileDlg = new OpenFolderDialog();
-            fileDlg.Title = "Choose Output Folder";
-            var result = await fileDlg.ShowAsync(this);
+            OpenFolderDialog folderDialog = new OpenFolderDialog();
+            folderDialog.Title = "Choose Output Folder";
+            var result = await folderDialog.ShowAsync(this);
             // A cancelled dialog gives null or whitespace, which leaves the current path
             // unchanged.
             if (!string.IsNullOrWhiteSpace(result))
@@ -184,10 +184,10 @@ namespace Ralnoria.EnvelopeDownloader
         {
             try
             {
-                var savedSettingsFile = SettingsManager.LoadSettings();
-                if (savedSettingsFile != null)
+                var savedSettings = SettingsManager.LoadSettings();
+                if (savedSettings != null)
                 {
-                    ApplicationContext.UserKey = savedSettingsFile;
+                    ApplicationContext.UserKey = savedSettings;
                     // This flag makes EnvelopeDownloader check the user's details before downloading.
                     ApplicationContext.IsUserKeyLoadedFromDisk = true;
                 }

@@ -8,9 +8,9 @@ namespace Ralnoria.EnvelopeDownloader
 {
     public static class SettingsManager
     {
-        private const string K = "REPLACE_WITH_SETTINGS_KEY";
+        private const string SettingsKey = "REPLACE_WITH_SETTINGS_KEY";
 
-        private const string S = "REPLACE_WITH_SETTINGS_SALT";
+        private const string SettingsSalt = "REPLACE_WITH_SETTINGS_SALT";
   
 
         public static PersistedSettings LoadSettings()
@@ -24,7 +24,7 @@ namespace Ralnoria.EnvelopeDownloader
             try
             {
                 string text = File.ReadAllText(fileName);
-                return JsonConvert.DeserializeObject<PersistedSettings>(new CipherUtility().Decrypt<TripleDESCryptoServiceProvider>(text, K, S));
+                return JsonConvert.DeserializeObject<PersistedSettings>(new CipherUtility().Decrypt<TripleDESCryptoServiceProvider>(text, SettingsKey, SettingsSalt));
             }
             catch (Exception e)
             {
@@ -33,12 +33,12 @@ namespace Ralnoria.EnvelopeDownloader
             }
         }
 
-        public static void SaveSettings(PersistedSettings ps)
+        public static void SaveSettings(PersistedSettings settings)
         {
             try
             {
-                string plain = JsonConvert.SerializeObject(ps);
-                string encrypted = new CipherUtility().Encrypt<TripleDESCryptoServiceProvider>(plain, K, S);
+                string plain = JsonConvert.SerializeObject(settings);
+                string encrypted = new CipherUtility().Encrypt<TripleDESCryptoServiceProvider>(plain, SettingsKey, SettingsSalt);
                 File.WriteAllText(GetSettingsPath() + $"{Path.DirectorySeparatorChar}settings.bin", encrypted);
             }
             catch (Exception e)
